@@ -2,7 +2,6 @@
  * Serves the admin screen behind the CacheBuster policy. Index lists the cache entries matching an
  * optional term, and Remove deletes one key and redirects back to Index with the same term.
  */
-using EPiServer.Data;
 using EPiServer.Logging;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

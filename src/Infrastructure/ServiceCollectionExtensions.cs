@@ -4,7 +4,6 @@
  * Constants.AuthorizationPolicyName, and the module is listed among the protected modules.
  */
 using EPiServer.Shell.Modules;
-using EPiServer.Shell.Modules.Internal;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
