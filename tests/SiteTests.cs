@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -55,10 +56,20 @@ namespace Ralmevan.CacheBuster.Tests
             var (site, client) = await SignIn("Administrators");
             await client.GetAsync("/cache/set?key=k&value=v");
 
-            var response = await client.GetAsync("/CacheBuster/Remove?key=k&term=t");
+            var cache = site.Services.GetRequiredService<IMemoryCache>();
+
+            Assert.NotEqual(HttpStatusCode.Found, (await client.GetAsync("/CacheBuster/Remove?key=k&term=t")).StatusCode);
+            Assert.True(cache.TryGetValue("k", out _));
+
+            var page = await client.GetStringAsync("/CacheBuster/Index?q=k");
+            var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            var response = await client.PostAsync("/CacheBuster/Remove", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = token, ["key"] = "k", ["term"] = "t"
+            }));
 
             Assert.Equal("/CacheBuster/Index?q=t", response.Headers.Location.OriginalString);
-            Assert.False(site.Services.GetRequiredService<IMemoryCache>().TryGetValue("k", out _));
+            Assert.False(cache.TryGetValue("k", out _));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 /*
  * Serves the admin screen behind the CacheBuster policy. Index lists the cache entries matching an
- * optional term, and Remove deletes one key and redirects back to Index with the same term.
+ * optional term, and Remove (a POST with an anti-forgery token) deletes one key and redirects back
+ * to Index with the same term.
  */
 using EPiServer.Logging;
 using Microsoft.AspNetCore.Authorization;
@@ -41,7 +42,7 @@ namespace Ralmevan.CacheBuster.Controllers
             return View(GetViewLocation("Index"), result);
         }
 
-        [Route("[action]")]
+        [HttpPost, ValidateAntiForgeryToken, Route("[action]")]
         public ActionResult Remove(string key, string term)
         {
             CacheRepository.Remove(key);
