@@ -1,7 +1,6 @@
 /*
  * Adds one Cache Buster item to the CMS admin menu. It opens the controller's Index action and is
- * shown only to users who meet the policy named "CacheBuster", which must match
- * Constants.AuthorizationPolicyName.
+ * shown only to users who meet the policy named by Constants.AuthorizationPolicyName.
  */
 using EPiServer.Shell.Navigation;
 using System.Collections.Generic;
@@ -13,17 +12,16 @@ namespace Ralmevan.CacheBuster.Infrastructure
     {
         public IEnumerable<MenuItem> GetMenuItems()
         {
-            var menunItems = new UrlMenuItem("Cache Buster", "/global/cms/admin/cachebuster", "/CacheBuster/Index")
+            var menuItem = new UrlMenuItem("Cache Buster", "/global/cms/admin/cachebuster", "/CacheBuster/Index")
             {
                 SortIndex = 1010,
-                AuthorizationPolicy = "CacheBuster"
+                AuthorizationPolicy = Constants.AuthorizationPolicyName
             };
 
-            var menus = new List<MenuItem>
+            return new List<MenuItem>
             {
-                menunItems
+                menuItem
             };
-            return menus;
         }
     }
 }
