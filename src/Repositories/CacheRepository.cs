@@ -93,8 +93,6 @@ namespace Ralmevan.CacheBuster.Repositories
         /// </summary>
         public string GetValue(object obj)
         {
-            string cacheStringValue = "";
-
             if (obj is int value)
             {
                 return value.ToString();
@@ -119,9 +117,9 @@ namespace Ralmevan.CacheBuster.Repositories
             {
                 return valuePD.Name;
             }
-            else if (obj is BlockType valueBD)
+            else if (obj is BlockType valueBT)
             {
-                return valueBD.Name;
+                return valueBT.Name;
             }
             else if (obj is PageType valuePT)
             {
@@ -143,7 +141,7 @@ namespace Ralmevan.CacheBuster.Repositories
             }
             catch (Exception)
             {
-                return cacheStringValue;
+                return string.Empty;
             }
         }
     }
