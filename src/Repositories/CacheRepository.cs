@@ -73,7 +73,7 @@ namespace Ralmevan.CacheBuster.Repositories
                     {
                         var contentString = GetValue(cacheEntryValue);
                         // The type column is the runtime type's full name, for example
-                        // "System.Int32", and empty for a null value.
+                        // "System.Int32", and null (shown empty) for a null value.
                         items.Add(new CacheItem(key, cacheEntryValue?.GetType().ToString(), contentString));
                     }
                 }
